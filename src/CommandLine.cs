@@ -157,6 +157,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         /// <summary>
         /// Specified for console properity, true should wait the script's end event.
         /// </summary>
+        [CommandLineSwitch("console", Hidden = true)]
         public bool Console
         {
             get { return m_console; }
@@ -548,7 +549,9 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     m_dataNavigator = new DataNavigator(m_state);
 
                     m_form = new MainForm(m_dataNavigator);
-                    m_form.Closed += OnMainFormClosed;
+                    // ExitThread rather than OnMainFormClosed, which under Mono needs the base
+                    // MainForm that this context never sets.
+                    m_form.Closed += delegate { ExitThread(); };
                     m_form.HandleAboutBox += new EventHandler(MainForm_ShowAboutBox);
 
                     UIState uiState = new UIState(m_form);
@@ -782,7 +785,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                         return;
 
                     // Runs the loop on this ApplicationContext; it ends when ExitThread is called
-                    // or when OnMainFormClosed handles the main form closing.
+                    // (also when the main form closes).
                     Application.Run(this);
                 }
                 catch (Exception ex)
@@ -878,16 +881,13 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     if (Utilities.IsKnownException(ex, new Type[] {typeof(ApplicationCommandException)}))
                     {
                         CommandLine.ExitCode = ExitCodeErrorGeneral;
-                        // exit is false here, so the message loop can still start, but Continue is
-                        // now false and the later script step is skipped.
-                        m_mainFormProcess.HandleException(ex, false);
+                        // exit only in console mode, where no window would end the loop; the
+                        // window can still open, but Continue is now false and the later script
+                        // step is skipped.
+                        m_mainFormProcess.HandleException(ex, m_mainFormProcess.Console);
                     }
                     else
                         throw;
-                    // Also rethrows after a known ApplicationCommandException has been reported,
-                    // so the exception still propagates to the caller after the exit code and
-                    // message are set.
-                    throw;
                 }
             }
 

@@ -1,0 +1,9 @@
+namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative.CommandLineParse
+{
+    public enum CommandLineParameterType
+    {
+        None,
+        String,
+        StringArray
+    }
+}

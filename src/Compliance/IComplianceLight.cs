@@ -1,0 +1,7 @@
+namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative.Compliance
+{
+    public interface IComplianceLight
+    {
+        string UserName { get; }
+    }
+}

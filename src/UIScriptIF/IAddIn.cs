@@ -1,0 +1,9 @@
+using System;
+
+namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative.UIScriptIF
+{
+    public interface IAddIn : IDisposable
+    {
+        void Initialize(IUIState uiState);
+    }
+}

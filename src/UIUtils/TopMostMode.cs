@@ -1,0 +1,8 @@
+namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative.UIUtils
+{
+    public enum TopMostMode
+    {
+        AllowAnyForm,
+        Always
+    }
+}
