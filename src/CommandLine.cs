@@ -43,19 +43,19 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         /// The high 16 bits give the category: 1 for general and command line errors, 2 for
         /// compliance errors. For example, 0x00020003 is compliance with logon required.
         /// </summary>
-        public const int ExitCodeErrorGeneral = unchecked((int)(0x00010000));
+        public const int ExitCodeErrorGeneral = 0x00010000;
 
-        public const int ExitCodeErrorConfiguration = unchecked((int)(0x00010001));
+        public const int ExitCodeErrorConfiguration = 0x00010001;
 
-        public const int ExitCodeErrorCommandLine = unchecked((int)(0x00010002));
+        public const int ExitCodeErrorCommandLine = 0x00010002;
 
-        public const int ExitCodeErrorComplianceLicense = unchecked((int)(0x00020001));
+        public const int ExitCodeErrorComplianceLicense = 0x00020001;
 
-        public const int ExitCodeErrorComplianceLogOnNotRequired = unchecked((int)(0x00020002));
+        public const int ExitCodeErrorComplianceLogOnNotRequired = 0x00020002;
 
-        public const int ExitCodeErrorComplianceLogOnRequired = unchecked((int)(0x00020003));
+        public const int ExitCodeErrorComplianceLogOnRequired = 0x00020003;
 
-        public const int ExitCodeErrorComplianceLogOn = unchecked((int)(0x00020004));
+        public const int ExitCodeErrorComplianceLogOn = 0x00020004;
 
         #endregion
 
@@ -400,7 +400,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                     StreamWriter streamWriter = new StreamWriter(logFilePath);
                     m_listener = new TextWriterLogListener(streamWriter, new CodeDomLogFormatter(ScriptConfiguration.CommandLogLanguage));
                                       
-                    context.RegisterLogListener(m_listener as ILogListener);
+                    context.RegisterLogListener(m_listener);
                 }
                 catch (ArgumentException ae)
                 {
@@ -424,7 +424,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 if (null != m_listener)
                 {
                     AppCommandContext context = sender as AppCommandContext;
-                    context.RevokeLogListener(m_listener as ILogListener); 
+                    context.RevokeLogListener(m_listener); 
                 }
             }
         }
