@@ -62,7 +62,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
         /// <summary>
         /// Shared by every step; each failing step sets it before it reports the error.
         /// </summary>
-        private static int s_ExitCode;
+        private static int s_exitCode;
 
         #region Switches
 
@@ -168,8 +168,8 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
         public static int ExitCode
         {
-            get { return s_ExitCode; }
-            set { s_ExitCode = value; }
+            get { return s_exitCode; }
+            set { s_exitCode = value; }
         }
 
 
@@ -251,7 +251,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
             m_mainFormProcess.Console = m_console;
             m_mainFormProcess.Constants = m_constants;
-            m_mainFormProcess.ErrorHasErrorWhileNotRequired = m_errorHasUserWhileNotRequired;
+            m_mainFormProcess.ErrorHasUserWhileNotRequired = m_errorHasUserWhileNotRequired;
             m_mainFormProcess.User = m_user;
             m_mainFormProcess.Password = m_password;
 
@@ -372,11 +372,11 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 if (logFilePath.IndexOf("$(time)", StringComparison.OrdinalIgnoreCase) >= 0)
 			    {
 			        DateTime logTime = DateTime.Now;
-                    StringBuilder stB = new StringBuilder();
-                    stB.AppendFormat(CultureInfo.InvariantCulture, "{0:0000}{1:00}{2:00}_{3:00}{4:00}{5:00}",
+                    StringBuilder timeStamp = new StringBuilder();
+                    timeStamp.AppendFormat(CultureInfo.InvariantCulture, "{0:0000}{1:00}{2:00}_{3:00}{4:00}{5:00}",
                         logTime.Year, logTime.Month, logTime.Day, logTime.Hour, logTime.Minute, logTime.Second);
 			        
-			        logFilePath = logFilePath.Replace("$(time)", stB.ToString());
+			        logFilePath = logFilePath.Replace("$(time)", timeStamp.ToString());
 			    }
                 
                 //append file name use user name
@@ -480,7 +480,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
             ICompliance m_compliance;
             bool m_errorHasUserWhileNotRequired;
-            internal bool ErrorHasErrorWhileNotRequired
+            internal bool ErrorHasUserWhileNotRequired
             {
                 set { m_errorHasUserWhileNotRequired = value; }
             }
