@@ -101,8 +101,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
                 {
                     Trace.WriteLineIf(TraceSwitches.TraceError, e, CatError);
                     StringBuilder s = new StringBuilder();
-                    // Lists every valid type except Unknown for the error message, joined with ",
-                    // ".
+                    // Lists every valid type except Unknown for the error message, joined with ", ".
                     foreach (InstrumentType type in Enum.GetValues(typeof(InstrumentType)))
                         if (type != InstrumentType.Unknown)
                         {
@@ -155,7 +154,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis.Quantitative
 
 
         /// <summary>
-        /// Specified for console properity, true should wait the script's end event.
+        /// Console mode: no splash or window; the program exits once the last script has ended.
         /// </summary>
         [CommandLineSwitch("console", Hidden = true)]
         public bool Console
